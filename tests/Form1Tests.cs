@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Xunit;
 
 namespace SimpleRT
@@ -74,6 +76,30 @@ namespace SimpleRT
 			});
 			Assert.True(closedByButton);
 			Assert.Empty(Application.OpenForms);
+		}
+
+		[Fact]
+		public void CloseDuringTrialEndsMain()
+		{
+			Thread main = new Thread(() => RunMain(f =>
+			{
+				PictureBox box = (PictureBox)Get(f, "pictureBox1");
+				Image stimulus = ((PictureBox)Get(f, "pictureBoxBG")).Image;
+				Timer timer = new Timer();
+				timer.Interval = 50;
+				timer.Tick += delegate
+				{
+					if(box.Image != stimulus) return;
+					timer.Stop();
+					((Button)Get(f, "buttonClose")).PerformClick();
+				};
+				timer.Start();
+				((Button)Get(f, "buttonGO")).PerformClick();
+			}));
+			main.IsBackground = true;
+			main.SetApartmentState(ApartmentState.STA);
+			main.Start();
+			Assert.True(main.Join(10000));
 		}
 
 		[Fact]

@@ -40,8 +40,10 @@ namespace SimpleRT
 				components.Dispose();
 			}
 		}
-		protected override void Dispose(bool disposing)
+		protected unsafe override void Dispose(bool disposing)
 		{
+			Marshal.FreeHGlobal((IntPtr)rt);
+			rt=null;
 			if(disposing)
 			{
 				try
@@ -169,6 +171,9 @@ namespace SimpleRT
 			Brush b=new SolidBrush(Color.White);
 			SizeF size=g_bg.MeasureString("J",f);
 			g_bg.DrawString("J",f,b,(int)(((float)w-size.Width)/2.0),(int)(((float)h-size.Height)/1.0));
+			g_bg.Dispose();
+			f.Dispose();
+			b.Dispose();
 
 			pictureBoxBlk=new PictureBox();
 			pictureBoxBlk.Width =w;
@@ -176,6 +181,9 @@ namespace SimpleRT
 			pictureBoxBlk.Image=new Bitmap(w,h);
 			g_bg=Graphics.FromImage(pictureBoxBlk.Image);
 			g_bg.FillRectangle(blkBrush, 0, 0, w, h);
+			g_bg.Dispose();
+			g.Dispose();
+			blkBrush.Dispose();
 
 			n=10;
 			rt=(double *)Marshal.AllocHGlobal(n*8).ToPointer();
@@ -200,11 +208,13 @@ namespace SimpleRT
 				while(ckRes!=1){
 					t=W32.GetTickCount(); 
 					System.Windows.Forms.Application.DoEvents();
+					if(IsDisposed) return;
 				}
 				rt[i]=t-c;
 				pictureBox1.Image=pictureBoxBlk.Image;
 				System.Windows.Forms.Application.DoEvents();
 			}
+			if(IsDisposed) return;
 			double result=calcMedian(rt,n);
 			pictureBox1.Image =pictureBox1.Image;
 			g=Graphics.FromImage(pictureBox1.Image);
@@ -215,6 +225,10 @@ namespace SimpleRT
 			string str=((double)result).ToString()+"ms";
 			SizeF size=g.MeasureString(str, f);
 			g.DrawString(str,f,b,(int)(((float)w-size.Width)/2.0),(int)(((float)h-size.Height)/2.0));
+			g.Dispose();
+			f.Dispose();
+			b.Dispose();
+			blkBrush.Dispose();
 			buttonClose.Focus();
 		}
 		private void Form1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
