@@ -121,9 +121,7 @@ namespace SimpleRT
 
 		double uni()
 		{
-			double d;
-			d=((double)W32.rand()+1.0)/(32767.0+2.0);
-			return d;
+			return (W32.rand()+1.0)/(32767.0+2.0);
 		}
 		unsafe double calcMedian(double *x,int n)
 		{
@@ -167,10 +165,10 @@ namespace SimpleRT
 			pictureBoxBG.Image=new Bitmap(w,h);
 			Graphics g_bg=Graphics.FromImage(pictureBoxBG.Image);
 			g_bg.FillRectangle(blkBrush, 0, 0, w, h);
-			Font f=new Font("ＭＳ ゴシック",(int)((float)h*0.8),GraphicsUnit.Pixel);
+			Font f=new Font("ＭＳ ゴシック",(int)(h*0.8),GraphicsUnit.Pixel);
 			Brush b=new SolidBrush(Color.White);
 			SizeF size=g_bg.MeasureString("J",f);
-			g_bg.DrawString("J",f,b,(int)(((float)w-size.Width)/2.0),(int)(((float)h-size.Height)/1.0));
+			g_bg.DrawString("J",f,b,(int)((w-size.Width)/2.0),(int)((h-size.Height)/1.0));
 			g_bg.Dispose();
 			f.Dispose();
 			b.Dispose();
@@ -220,11 +218,11 @@ namespace SimpleRT
 			g=Graphics.FromImage(pictureBox1.Image);
 			Brush blkBrush=new SolidBrush(Color.Black);
 			g.FillRectangle(blkBrush, 0, 0, w, h);
-			Font f=new Font("ＭＳ ゴシック",(int)((float)h*0.15),GraphicsUnit.Pixel);
+			Font f=new Font("ＭＳ ゴシック",(int)(h*0.15),GraphicsUnit.Pixel);
 			Brush b=new SolidBrush(Color.White);
-			string str=((double)result).ToString()+"ms";
+			string str=result.ToString()+"ms";
 			SizeF size=g.MeasureString(str, f);
-			g.DrawString(str,f,b,(int)(((float)w-size.Width)/2.0),(int)(((float)h-size.Height)/2.0));
+			g.DrawString(str,f,b,(int)((w-size.Width)/2.0),(int)((h-size.Height)/2.0));
 			g.Dispose();
 			f.Dispose();
 			b.Dispose();
@@ -233,7 +231,7 @@ namespace SimpleRT
 		}
 		private void Form1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if(e.KeyCode.ToString().ToCharArray()[0]=='J'){
+			if(e.KeyCode.ToString()[0]=='J'){
 				ckRes=1;
 			}
 		}
