@@ -184,7 +184,7 @@ namespace SimpleRT
 			blkBrush.Dispose();
 
 			n=10;
-			rt=(double *)Marshal.AllocHGlobal(n*8).ToPointer();
+			rt=(double *)Marshal.AllocHGlobal(n*sizeof(double)).ToPointer();
 			ckRes=1;
 			KeyPreview=true;
 		}
